@@ -185,16 +185,16 @@ namespace BrowserManagerGUI
             return changes.ToArray();
         }
         /// <summary>
-        /// Returns all unresolved shortcut changes only if a change with this id exists. The search
-        /// stops at index 0 without testing whether that entry matches, so an id held only by the
-        /// oldest change also gives an empty result.
+        /// Returns all unresolved shortcut changes only if a change with this id exists; otherwise
+        /// an empty array.
         /// </summary>
         private static IChange[] GetScut2Changes(int id)
         {
             List<IChange> changes = new List<IChange>();
             int count = ManagerBrowser.Ctrl.ChangeCount;
-            while (count > 0 && ManagerBrowser.Ctrl.Change[--count].Id != id)
+            while (count > 0 && ManagerBrowser.Ctrl.Change[count - 1].Id != id)
             {
+                --count;
             }
             if (count != 0)
             {
@@ -342,7 +342,7 @@ namespace BrowserManagerGUI
                     {
                         case 0:
                             {
-                                dlgId = "hp";
+                                dlgId = hpCount == 1 ? "hp" : "hp2";
                                 break;
                             }
                         case 1:

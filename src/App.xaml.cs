@@ -40,7 +40,7 @@ namespace BrowserManagerGUI
 
             if (showSplashScreen)
             {
-                splashScreen = new SplashScreen(string.Format("Resources/{0}.png", Properties.Resources.SplashScreenName));
+                splashScreen = new SplashScreen(string.Format("Resources/{0}.png", BrowserManagerGUI.Properties.Resources.SplashScreenName));
                 splashScreen.Show(false);
             }
 
@@ -207,9 +207,10 @@ namespace BrowserManagerGUI
 
                             foreach (var pair in paramPairs)
                             {
-                                // The value is only the text between the first and second '='. A
-                                // later duplicate key overwrites an earlier one.
-                                var values = pair.Split(new char[] { '=' });
+                                // Split at the first '=' only, so a value may hold '=' (a base64
+                                // MagicKey often ends in it). A later duplicate key overwrites an
+                                // earlier one.
+                                var values = pair.Split(new char[] { '=' }, 2);
                                 paramDictionary[values[0]] = values[1];
                             }
                         }

@@ -13,10 +13,14 @@ namespace BrowserManagerGUI
     public partial class ChangesHistory : UserControl, IContent
     {
         /// <summary>
-        /// Caps only the inactive list; active entries are limited by one per kind per browser plus
-        /// one default-browser entry.
+        /// How many inactive entries the first walk shows and each "More" click adds; active
+        /// entries are limited by one per kind per browser plus one default-browser entry.
         /// </summary>
         const int MaxChangesAtOnce = 5;
+        // Grows by MaxChangesAtOnce with each "More" click.
+        int _inactiveCap = MaxChangesAtOnce;
+        // Set during a walk when the cap leaves a change out.
+        bool _moreChanges;
         List<ChangeInfo> _activeChanges = new List<ChangeInfo>();
         List<ChangeInfo> _inactiveChanges = new List<ChangeInfo>();
         bool _defaultBrowserAdded = false;
@@ -28,15 +32,18 @@ namespace BrowserManagerGUI
         }
 
         /// <summary>
-        /// Adds a change without a details button, ignoring it once the inactive list holds
-        /// MaxChangesAtOnce items. For DFLT the icon is that of the browser the default moved away
-        /// from (FromId); otherwise it is the changed browser's icon. The browserId argument is not
-        /// read.
+        /// Adds a change without a details button; once the inactive list holds _inactiveCap items
+        /// the change is left out and _moreChanges set. For DFLT the icon is that of the browser
+        /// the default moved away from (FromId); otherwise it is the changed browser's icon. The
+        /// browserId argument is not read.
         /// </summary>
         private void AddInactiveBrowserChange(string browserId, IChange change)
         {
-            if (_inactiveChanges.Count >= MaxChangesAtOnce)
+            if (_inactiveChanges.Count >= _inactiveCap)
+            {
+                _moreChanges = true;
                 return;
+            }
             try
             {
                 ImageSource img = null;
@@ -63,11 +70,16 @@ namespace BrowserManagerGUI
         /// <summary>
         /// Walks the change log newest first, so the first HP and QS change per browser and the
         /// first DFLT change become active entries with details; older ones of the same kind go to
-        /// the capped inactive list. The per-kind flags persist between calls, so running this
-        /// again only adds to the inactive list, up to its cap, and never repeats an active entry.
+        /// the capped inactive list. Each call starts afresh, so nothing is listed twice; a "More"
+        /// item ends the list while the cap leaves older changes out.
         /// </summary>
         private void DisplayMoreChanges()
         {
+            _activeChanges.Clear();
+            _inactiveChanges.Clear();
+            _usedChanges.Clear();
+            _defaultBrowserAdded = false;
+            _moreChanges = false;
             int allChange = ManagerBrowser.Ctrl.ChangeCount;
             // Summed but not read afterwards.
             int allProfiles = 0;
@@ -128,8 +140,11 @@ namespace BrowserManagerGUI
                         {
                             // Inside a switch, continue moves on to the next log entry, the same
                             // as break here.
-                            if (_inactiveChanges.Count >= MaxChangesAtOnce)
+                            if (_inactiveChanges.Count >= _inactiveCap)
+                            {
+                                _moreChanges = true;
                                 continue;
+                            }
 
                             _inactiveChanges.Add(new ChangeInfo(
                                 new Uri("pack://application:,,,/BrowserManagerGUI;component/Resources/HostsFileIcon.png", UriKind.Absolute),
@@ -171,7 +186,7 @@ namespace BrowserManagerGUI
             }
             
             // Order shown: active entries, then a separator only when both groups are non-empty,
-            // then inactive entries.
+            // then inactive entries, then "More" while changes are left out.
             List<ChangeItem> source = new List<ChangeItem>(_activeChanges);
             if (_inactiveChanges.Count > 0)
             {
@@ -179,6 +194,8 @@ namespace BrowserManagerGUI
                     source.Add(new InactiveChangesHeader());
                 source.AddRange(_inactiveChanges);
             }
+            if (_moreChanges)
+                source.Add(new ReadMoreChanges());
             // It's required for update list 
             ChangesItems.ItemsSource = null;
             ChangesItems.ItemsSource = source;
@@ -236,6 +253,7 @@ namespace BrowserManagerGUI
 
         private void ReadMoreChanges_Click(object sender, RoutedEventArgs e)
         {
+            _inactiveCap += MaxChangesAtOnce;
             DisplayMoreChanges();
         }
     }

@@ -155,6 +155,7 @@ namespace BrowserManagerGUI
         private void HideAdButton_Click(object sender, RoutedEventArgs e)
         {
             YandexBrowser.ShowAd = false;
+            ((FrameworkElement)ItemsList.Template.FindName("AdPanel", ItemsList)).Visibility = Visibility.Collapsed;
         }
 
         private void HandleUserChoice()

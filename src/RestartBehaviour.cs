@@ -1,0 +1,12 @@
+namespace BrowserManagerGUI
+{
+    /// <summary>
+    /// The choice made in RestartBrowsersWindow.
+    /// </summary>
+    public enum RestartBehaviour
+    {
+        Cancel,
+        Restart,
+        Postopone
+    }
+}
