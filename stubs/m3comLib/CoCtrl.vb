@@ -15,6 +15,13 @@ Namespace m3comLib
             s.Save(State.CurrentPath())
         End Sub
 
+        ' The state's entry for a browser the service knows; ArgumentOutOfRangeException otherwise.
+        Private Shared Function KnownBrowser(browserId As String) As BrowserEntry
+            Dim b As BrowserEntry = Load().FindBrowser(browserId)
+            If b Is Nothing Then Throw New ArgumentOutOfRangeException(NameOf(browserId), browserId, "Unknown browser")
+            Return b
+        End Function
+
         ' One line in the log file beside the state file.
         Friend Shared Sub WriteLog(text As String)
             Dim line As String = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") & " " & text & Environment.NewLine
@@ -124,8 +131,7 @@ Namespace m3comLib
 
         Public ReadOnly Property Extension(browserId As String, index As Integer) As IExtension Implements ICtrl.Extension
             Get
-                Dim b As BrowserEntry = Load().FindBrowser(browserId)
-                If b Is Nothing Then Throw New ArgumentOutOfRangeException(NameOf(browserId), browserId, "Unknown browser")
+                Dim b As BrowserEntry = KnownBrowser(browserId)
                 Return New CoExtension(browserId, b.Extensions(index).Id)
             End Get
         End Property
@@ -271,8 +277,7 @@ Namespace m3comLib
 
         Public ReadOnly Property BrowserName(browserId As String) As String Implements ICtrl.BrowserName
             Get
-                Dim b As BrowserEntry = Load().FindBrowser(browserId)
-                If b Is Nothing Then Throw New ArgumentOutOfRangeException(NameOf(browserId), browserId, "Unknown browser")
+                Dim b As BrowserEntry = KnownBrowser(browserId)
                 Return b.Name
             End Get
         End Property
@@ -286,8 +291,7 @@ Namespace m3comLib
 
         Public ReadOnly Property SearchEngine(browserId As String, index As Integer) As ISearchEngine Implements ICtrl.SearchEngine
             Get
-                Dim b As BrowserEntry = Load().FindBrowser(browserId)
-                If b Is Nothing Then Throw New ArgumentOutOfRangeException(NameOf(browserId), browserId, "Unknown browser")
+                Dim b As BrowserEntry = KnownBrowser(browserId)
                 Dim e As SearchEngineEntry = b.SearchEngines(index)
                 Return New CoSearchEngine(e.Id, e.Name)
             End Get
