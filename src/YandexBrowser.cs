@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Windows.Media;
 using BrowserManagerGUI.Wrappers;
 using m3comLib;
@@ -24,9 +25,16 @@ namespace BrowserManagerGUI
             get { return !string.IsNullOrEmpty(ManagerBrowser.Ctrl.get_PathToBrowser(BrowserId)); }
         }
 
+        /// <summary>
+        /// The file version of the browser's exe, or "" when its path is empty or not on disk.
+        /// </summary>
         public static string Version
         {
-            get { return FileVersionInfo.GetVersionInfo(ManagerBrowser.Ctrl.get_PathToBrowser(BrowserId)).FileVersion; }
+            get
+            {
+                string path = ManagerBrowser.Ctrl.get_PathToBrowser(BrowserId);
+                return string.IsNullOrEmpty(path) || !File.Exists(path) ? "" : FileVersionInfo.GetVersionInfo(path).FileVersion;
+            }
         }
 
         /// <summary>
