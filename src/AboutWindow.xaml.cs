@@ -97,10 +97,16 @@ namespace BrowserManagerGUI
             // link opens.
             Clicker.Visit((sender as System.Windows.Documents.Hyperlink).Tag.ToString());
             // Opening the default browser can take a while, so it runs on a pool thread to keep
-            // the dialog responsive; any failure there is not caught in this method.
+            // the dialog responsive; a launch that fails there leaves the dialog as it is.
             System.Threading.ThreadPool.QueueUserWorkItem(o =>
             {
-                System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+                try
+                {
+                    System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+                }
+                catch
+                {
+                }
             });
             // Handled stops the Hyperlink from trying to navigate inside a window that has no
             // navigation host.

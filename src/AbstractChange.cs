@@ -336,8 +336,8 @@ namespace BrowserManagerGUI
                 string dlgId = "";
                 if (hpCount > 0)
                 {
-                    // A QS count of exactly one gives "hp_qs" for a single browser; two or more
-                    // give "hp_qs2" across browsers.
+                    // One HP and one QS change in a single browser give "hp_qs"; any other mix
+                    // gives "hp_qs2" across browsers.
                     switch (qsCount)
                     {
                         case 0:
@@ -347,7 +347,7 @@ namespace BrowserManagerGUI
                             }
                         case 1:
                             {
-                                dlgId = "hp_qs";
+                                dlgId = hpCount == 1 && browserIds.Count == 1 ? "hp_qs" : "hp_qs2";
                                 break;
                             }
                         default:

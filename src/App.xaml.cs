@@ -117,10 +117,11 @@ namespace BrowserManagerGUI
                             uint fgWindowPID;
                             // Links the foreground thread's input to this window's thread so focus
                             // can move across processes. The PID output is discarded, and the link
-                            // is never detached.
-                            AttachThreadInput(
-                                GetWindowThreadProcessId(GetForegroundWindow(), out fgWindowPID),
-                                GetWindowThreadProcessId(new WindowInteropHelper(window).Handle, out fgWindowPID), true);
+                            // is detached when the window closes.
+                            uint fgThread = GetWindowThreadProcessId(GetForegroundWindow(), out fgWindowPID);
+                            uint windowThread = GetWindowThreadProcessId(new WindowInteropHelper(window).Handle, out fgWindowPID);
+                            AttachThreadInput(fgThread, windowThread, true);
+                            window.Closed += (cs, ce) => AttachThreadInput(fgThread, windowThread, false);
 
                             window.IsVisibleChanged -= handler;
                         };

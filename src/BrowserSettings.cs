@@ -247,8 +247,9 @@ namespace BrowserManagerGUI
             if (index != -1)
             {
                 // Set before changing the index so that QuickSearchComboBox_SelectionChanged skips
-                // its "qs." visit for this programmatic change and clears the flag.
-                _setYandex = true;
+                // its "qs." visit for this programmatic change and clears the flag; an index that
+                // is already selected fires no change, so the flag is not set then.
+                _setYandex = QuickSearchComboBox.SelectedIndex != index;
                 QuickSearchComboBox.SelectedIndex = index;
             }
 
@@ -297,8 +298,8 @@ namespace BrowserManagerGUI
         public void ApplyChanges()
         {
             // Only compares the text with the last applied value; typing back the original text
-            // counts as no change.
-            if (HomePageTextBox.Text != _homepage)
+            // counts as no change. The "NO" browser's box is never filled, so it is skipped.
+            if (_browser.Id != "NO" && HomePageTextBox.Text != _homepage)
             {
                 string homepage = HomePageTextBox.Text;
                 if (IsYandex(homepage))

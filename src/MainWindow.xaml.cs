@@ -203,7 +203,14 @@ namespace BrowserManagerGUI
             }
 
             pr += ManagerBrowser.Ctrl.get_RawClid(5);
-            Process.Start(pr);
+            // A launch that fails on the pool thread is ignored instead of ending the process.
+            try
+            {
+                Process.Start(pr);
+            }
+            catch
+            {
+            }
         }
 
         private void VisitYandexButton_Click(object sender, RoutedEventArgs e)
