@@ -14,9 +14,7 @@ using BrowserManagerGUI.Wrappers;
 
 namespace BrowserManagerGUI
 {
-    // Summary:
-    //     Represents a Windows user control.
-    public partial class BrowserSettings : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector, BrowserManagerGUI.IContent
+    public partial class BrowserSettings : UserControl, IContent
     {
         private Browser _browser;
         private SearchEngine[] _searchEngines;
@@ -319,7 +317,7 @@ namespace BrowserManagerGUI
 
             // Reference comparison with _defaultSearchEngine. SelectedIndex is -1 when nothing is
             // selected, and that case is skipped.
-            if (QuickSearchComboBox.SelectedItem != (object)_defaultSearchEngine && QuickSearchComboBox.SelectedIndex >= 0)
+            if (QuickSearchComboBox.SelectedItem != _defaultSearchEngine && QuickSearchComboBox.SelectedIndex >= 0)
             {
                 _browser.DefaultSearchEngine = _searchEngines[QuickSearchComboBox.SelectedIndex];
                 _defaultSearchEngine = _searchEngines[QuickSearchComboBox.SelectedIndex];
@@ -437,8 +435,9 @@ namespace BrowserManagerGUI
             return Regex.IsMatch(ManagerBrowser.Ctrl.get_HostName(url), "^(www\\.){0,1}yandex\\.(ru|com\\.tr|ua)$");
         }
 
-        // Summary:
-        //     Delegates of handling extention changing
+        /// <summary>
+        /// Handles a change of an extension's check box.
+        /// </summary>
         private delegate void ExtensionActivityChangedDelegate(string id, string name, bool value);
 
         private class BrowserExtension

@@ -30,7 +30,7 @@ namespace BrowserManagerGUI
       InitializeComponent();
       // Gives the hovered row a faint tint.
       SelectionBrush.Opacity = 0.05;
-      TitleTextBox.Text = (string)Properties.Resources.AdYandexBrowserText + " " + YandexBrowser.Version;
+      TitleTextBox.Text = Properties.Resources.AdYandexBrowserText + " " + YandexBrowser.Version;
       QuickSearchTextBlock.Text = YandexBrowser.SearchEngine;
       MakeDefaultBrowserButton.SetBinding(IsEnabledProperty, new Binding()
       {
