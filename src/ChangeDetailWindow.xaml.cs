@@ -9,12 +9,12 @@ namespace BrowserManagerGUI
     public partial class ChangeDetailWindow : AeroWindow
     {
         /// <summary>
-        /// The undo button is offered only when showEffAffLink is true.
+        /// The undo button is offered only when showDeclineButton is true.
         /// </summary>
-        public ChangeDetailWindow(bool showEffAffLink)
+        public ChangeDetailWindow(bool showDeclineButton)
         {
             InitializeComponent();
-            DeclineButton.Visibility = showEffAffLink ? Visibility.Visible : Visibility.Collapsed;
+            DeclineButton.Visibility = showDeclineButton ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public bool DeclaineChanges { get; private set; }

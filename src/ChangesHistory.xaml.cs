@@ -358,25 +358,26 @@ namespace BrowserManagerGUI
 
         /// <summary>
         /// Opens the detail dialog for this change and declines it when the user confirms
-        /// declining. showEffAffLink is true when the browser's current value still differs from
-        /// the value before the change; IE's search engine is compared by name instead of by id.
+        /// declining. showDeclineButton is true when the browser's current value still differs
+        /// from the value before the change; IE's search engine is compared by name instead of by
+        /// id.
         /// </summary>
         public void ShowDetails()
         {
             AbstractChange change;
-            bool showEffAffLink = true;
+            bool showDeclineButton = true;
             switch (_change.Type)
             {
                 case "HP":
                     change = new SingleChange(_change);
-                    showEffAffLink = ManagerBrowser.Ctrl.HP[_change.BrowserId] != _change.From;
+                    showDeclineButton = ManagerBrowser.Ctrl.HP[_change.BrowserId] != _change.From;
                     break;
                 case "QS":
                     change = new SingleChange(_change);
                     if (_change.BrowserId != "IE")
-                        showEffAffLink = ManagerBrowser.Ctrl.QS[_change.BrowserId] != _change.FromId;
+                        showDeclineButton = ManagerBrowser.Ctrl.QS[_change.BrowserId] != _change.FromId;
                     else
-                        showEffAffLink = Browser.GetBrowser("IE").DefaultSearchEngine.Name != _change.From;
+                        showDeclineButton = Browser.GetBrowser("IE").DefaultSearchEngine.Name != _change.From;
                     break;
                 case "HOSTS":
                     change = new HostsChange(_change);
@@ -391,7 +392,7 @@ namespace BrowserManagerGUI
                     throw new ArgumentOutOfRangeException("_change.Type");
             }
             
-            ChangeDetailWindow detailsWindow = new ChangeDetailWindow(showEffAffLink);
+            ChangeDetailWindow detailsWindow = new ChangeDetailWindow(showDeclineButton);
             detailsWindow.DataContext = change;
             // ShowDialog returns bool?; .Value assumes a result was set when the window closed.
             if (detailsWindow.ShowDialog().Value && detailsWindow.DeclaineChanges)

@@ -186,27 +186,27 @@ namespace BrowserManagerGUI
         /// Runs on the thread pool so starting the external process does not block the UI. The
         /// locale picks the domain, and get_RawClid(5) is appended as the clid value.
         /// </summary>
-        private static void Job(object o)
+        private static void OpenYandexPage(object o)
         {
-            string pr;
+            string url;
             switch (ManagerBrowser.Ctrl.DistrLocale)
             {
                 case "tr":
-                    pr = "http://yandex.com.tr/?clid=";
+                    url = "http://yandex.com.tr/?clid=";
                     break;
                 case "uk":
-                    pr = "http://yandex.ua/?clid=";
+                    url = "http://yandex.ua/?clid=";
                     break;
                 default:
-                    pr = "http://yandex.ru/?clid=";
+                    url = "http://yandex.ru/?clid=";
                     break;
             }
 
-            pr += ManagerBrowser.Ctrl.get_RawClid(5);
+            url += ManagerBrowser.Ctrl.get_RawClid(5);
             // A launch that fails on the pool thread is ignored instead of ending the process.
             try
             {
-                Process.Start(pr);
+                Process.Start(url);
             }
             catch
             {
@@ -217,7 +217,7 @@ namespace BrowserManagerGUI
         {
             // The visit is recorded before the page opens.
             Clicker.Visit("logoya");
-            ThreadPool.QueueUserWorkItem(Job);
+            ThreadPool.QueueUserWorkItem(OpenYandexPage);
         }
     }
 }
