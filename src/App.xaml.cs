@@ -172,8 +172,8 @@ namespace BrowserManagerGUI
             {
                 using (RegistryKey bmKey = Registry.CurrentUser.OpenSubKey("Software\\Yandex\\BM"))
                 {
-                    string @exePath = (string)bmKey.GetValue("ExePath");
-                    Process.Start(new ProcessStartInfo(@exePath, "/gui"));
+                    string exePath = (string)bmKey.GetValue("ExePath");
+                    Process.Start(new ProcessStartInfo(exePath, "/gui"));
                 }
                 Shutdown();
                 return;

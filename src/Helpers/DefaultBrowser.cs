@@ -86,7 +86,6 @@ namespace BrowserManagerGUI.Helpers
 
             if (!string.IsNullOrEmpty(_browserId))
                 ManagerBrowser.Ctrl.SetDefaultBrowserById(_browserId);
-            _changed = false;
         }
 
         /// <summary>
