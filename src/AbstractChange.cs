@@ -95,7 +95,7 @@ namespace BrowserManagerGUI
 
         private static IChange[] GetHP2Changes(string host)
         {
-            //Ищем hp, which needresolve
+            // Looks for HP changes that need resolving.
             List<IChange> hp_changes = new List<IChange>();
             if (!string.IsNullOrEmpty(host))
                 host = RemoveWWWFromURL(host);
@@ -128,7 +128,7 @@ namespace BrowserManagerGUI
         /// </summary>
         private static IChange[] GetQS2Changes(string host)
         {
-            //Ищем qs, which needresolve
+            // Looks for QS changes that need resolving.
             List<IChange> qs_changes = new List<IChange>();
             if (!string.IsNullOrEmpty(host))
                 host = RemoveWWWFromURL(host);
@@ -459,7 +459,7 @@ namespace BrowserManagerGUI
                 case "hp_qs":
                     {
                         ManagerBrowser.Ctrl.Log("Get LastId param");
-                        //Порядок списка должен быть именно таким: по этому порядку выбираются don't use guard
+                        // The order of the list must stay as it is: HP first, then QS.
                         IChange[] changes = new IChange[]{
                             ChangeList.FindChange(GetChangeLastId(parameters["LastId"]), "HP"),
                             ChangeList.FindChange(GetChangeLastId(parameters["LastId"]), "QS")
@@ -471,7 +471,7 @@ namespace BrowserManagerGUI
                 case "hp_qs_guard":
                     {
                         ManagerBrowser.Ctrl.Log("Get LastId param");
-                        //Порядок списка должен быть именно таким: по этому порядку выбираются don't use guard
+                        // The order of the list must stay as it is: HP first, then QS.
                         IChange[] changes = new IChange[]{
                             ChangeList.FindChange(GetChangeLastId(parameters["LastId"]), "HP"),
                             ChangeList.FindChange(GetChangeLastId(parameters["LastId"]), "QS")
